@@ -22,6 +22,7 @@ namespace Sellerix.Storage.Branching.Api
 
             // Claim service keeps no per-request state, so one instance serves all requests.
             services.AddSingleton<IStorageClaimService, StorageClaimService>();
+            services.AddHttpContextAccessor();
 
             // Handlers and the claim initializer are scoped because they depend on the per-request
             // storage context.
@@ -30,6 +31,10 @@ namespace Sellerix.Storage.Branching.Api
             services.AddScoped<IStorageOnApiSyncStorageHandler, StorageOnApiSyncStorageHandler>();
             services.AddScoped<IStorageOnApiStorageBranchHandler, StorageOnApiStorageBranchHandler>();
             services.AddScoped<IStorageContextUserClaimInitializer, StorageContextUserClaimInitializer>();
+            services.AddScoped<IStorageBranchingOnApiRequestHandler, StorageBranchingOnApiRequestHandler>();
+            services.AddScoped<IStorageBranchingOnApiAuthenticateHandler, StorageBranchingOnApiAuthenticateHandler>();
+            services.AddScoped<IStorageBranchingOnApiSyncStorageHandler, StorageBranchingOnApiSyncStorageHandler>();
+            services.AddScoped<IStorageBranchingOnApiStorageBranchHandler, StorageBranchingOnApiStorageBranchHandler>();
         }
     }
 }

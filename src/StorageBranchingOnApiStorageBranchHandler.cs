@@ -1,4 +1,4 @@
-using System.Data.Entity;
+using Microsoft.EntityFrameworkCore;
 using Sellerix.Storage.Branching.Api.Interfaces;
 using Sellerix.Storage.Common;
 using Sellerix.Storage.DAL.Repository;
