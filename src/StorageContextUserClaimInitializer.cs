@@ -1,3 +1,4 @@
+using System.Security.Claims;
 using Microsoft.AspNetCore.Http;
 using Sellerix.Storage.Branching.Api.Interfaces;
 using Sellerix.Storage.Branching.Implementation;
@@ -35,7 +36,7 @@ namespace Sellerix.Storage.Branching.Api
 				throw new Exception($"{nameof(StorageContextUserClaimInitializer)}.{nameof(InitContextUserClaimAsync)} - {nameof(_httpContextAccessor.HttpContext)} not set.");
             }
 
-            System.Security.Claims.ClaimsPrincipal claimsPrincipal = _httpContextAccessor.HttpContext.User;
+            ClaimsPrincipal claimsPrincipal = _httpContextAccessor.HttpContext.User;
             // Anonymous requests fall back to the base initializer instead of failing on missing
             // claims.
             if (claimsPrincipal.Identity is not { IsAuthenticated: true })
@@ -74,7 +75,7 @@ namespace Sellerix.Storage.Branching.Api
 				throw new Exception($"{nameof(StorageContextUserClaimInitializer)}.{nameof(UpdateAsync)} - {nameof(_httpContextAccessor.HttpContext)} not set.");
 			}
 
-			System.Security.Claims.ClaimsPrincipal claimsPrincipal = _httpContextAccessor.HttpContext.User;
+			ClaimsPrincipal claimsPrincipal = _httpContextAccessor.HttpContext.User;
 			if (!_storageClaimService.Validate(claimsPrincipal, out long userId, out _, out string deviceToken, out string? errorMessage))
 			{
 				throw new Exception($"{nameof(StorageContextUserClaimInitializer)}.{nameof(UpdateAsync)} - {errorMessage}.");
